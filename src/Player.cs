@@ -1,0 +1,57 @@
+using Godot;
+
+public partial class Player : Node
+{
+	double startTime = -1;
+	public float timeAccumulated = 10.0f;
+	public bool running = false;
+
+	public override void _Process(double delta)
+	{
+		base._Process(delta);
+		
+		// startTime is set once; pickups and hits move timeAccumulated instead. Before running,
+		// startTime stays -1, so elapsed is huge and the label shows 0.
+		if(running && startTime < 0){
+			startTime = Time.GetUnixTimeFromSystem();
+		}
+
+		var elapsedTime = Time.GetUnixTimeFromSystem() - startTime;
+		var remainingTime = timeAccumulated - elapsedTime; 
+		
+		var timerText = GetNode<RichTextLabel>("../../UiLayer/gamecontrols/timer");
+
+		// Ceil shows 0.2 seconds as 1, and Max keeps negatives at 0.
+		timerText.Text = Mathf.Ceil(Mathf.Max(remainingTime, 0)).ToString();
+	}
+
+	public void hit(){
+		// lose time
+		timeAccumulated -= 2;
+		
+		// flash the timer
+		var time = GetNode<RichTextLabel>("../../UiLayer/gamecontrols/timer");
+		
+		// flash the time!
+		var tree = GetTree();
+		var tween = tree.CreateTween();
+
+		var delay = 0.1f;
+
+		// These steps run in sequence, 0.5 seconds in all: grow, turn red, shrink, then fade back
+		// to white.
+		tween.TweenProperty(time, "scale", new Vector2(1.2f, 1.2f), delay)
+			.SetTrans(Tween.TransitionType.Back)
+			.SetEase(Tween.EaseType.Out);
+		
+		tween.TweenProperty(time, "modulate", Colors.Red, delay)
+			.SetTrans(Tween.TransitionType.Elastic);
+		
+		tween.TweenProperty(time, "scale", Vector2.One, delay)
+			.SetTrans(Tween.TransitionType.Back)
+			.SetEase(Tween.EaseType.Out);
+		
+		tween.TweenProperty(time, "modulate", Colors.White, delay * 2)
+			.SetTrans(Tween.TransitionType.Elastic);
+	}
+}
