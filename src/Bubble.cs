@@ -11,6 +11,7 @@ public partial class Bubble : Node
 
 		// Only the body named PlayerContainer collects; other bodies are ignored.
 		if(playerName == "PlayerContainer"){
+			alive = false;
 
 			// get the player container
 			var player = GetNode<Player>("../PlayerContainer/player");

@@ -11,12 +11,12 @@ public partial class Player : Node
 		base._Process(delta);
 		
 		// startTime is set once; pickups and hits move timeAccumulated instead. Before running,
-		// startTime stays -1, so elapsed is huge and the label shows 0.
+		// nothing counts as elapsed, so the label shows all the time the player has.
 		if(running && startTime < 0){
 			startTime = Time.GetUnixTimeFromSystem();
 		}
 
-		var elapsedTime = Time.GetUnixTimeFromSystem() - startTime;
+		var elapsedTime = startTime < 0 ? 0 : Time.GetUnixTimeFromSystem() - startTime;
 		var remainingTime = timeAccumulated - elapsedTime; 
 		
 		var timerText = GetNode<RichTextLabel>("../../UiLayer/gamecontrols/timer");

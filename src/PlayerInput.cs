@@ -48,7 +48,7 @@ public partial class PlayerInput : CharacterBody3D
         }
         else
         {
-            var dashDurationElapsed = (float)(Time.GetTicksMsec() - this._dashingStartAt);
+            var dashDurationElapsed = (float)(Time.GetTicksMsec() - this._dashingStartAt) / 1000;
 
             if (dashDurationElapsed < DashDuration)
             {

@@ -76,6 +76,17 @@ public class GameTests
 	}
 
 	[Fact]
+	public void DashMovesAlongTheFacingOncePerDash()
+	{
+		var dashed = Read(Run("press ui_timeattack", "press ui_select", "wait 0.5"), "player");
+		Assert.True(Player.running);
+		Assert.Equal(0, dashed[0], 2);
+		Assert.True(dashed[1] < -1);
+		var pressedTwice = new GameTests().Run("press ui_timeattack", "press ui_select", "wait 0.05", "press ui_select", "wait 0.45");
+		Assert.Equal(dashed, Read(pressedTwice, "player"));
+	}
+
+	[Fact]
 	public void CollisionBouncesAndHitsAtMostEvery500Ms()
 	{
 		var status = Run("press ui_timeattack", "press ui_up");
@@ -95,7 +106,8 @@ public class GameTests
 	[Fact]
 	public void TimerShowsWholeSecondsLeftNeverBelowZero()
 	{
-		Run("press ui_timeattack", "press ui_up", "wait 0.1", "release ui_up");
+		Assert.Contains("timer=10 ", Run("press ui_timeattack", "wait 0.5"));
+		Run("press ui_up", "wait 0.1", "release ui_up");
 		Assert.Contains("timer=10 ", Run("wait 0.2"));
 		Assert.Contains("timer=9 ", Run("wait 0.8"));
 		Assert.Contains("timer=0 ", Run("wait 10"));
@@ -107,7 +119,8 @@ public class GameTests
 		Run("press ui_timeattack", "call bubble OnBodyEntered wall");
 		Assert.Equal(10, Player.timeAccumulated);
 		var bubble = _tree.CurrentScene.GetNode<Bubble>("bubble");
-		Assert.Contains("bubbles=2", Run("call bubble OnBodyEntered PlayerContainer", "wait 0.9"));
+		Run("call bubble OnBodyEntered PlayerContainer", "wait 0.5");
+		Assert.Contains("bubbles=2", Run("call bubble OnBodyEntered PlayerContainer", "wait 0.4"));
 		Assert.Equal(20, Player.timeAccumulated);
 		Assert.Null(bubble.Get("scale"));
 		Assert.Contains("bubbles=1", Run("wait 0.2"));
