@@ -55,7 +55,7 @@ public class GameTests
 		var full = Read(status, "player");
 		Assert.Equal(0, full[1]);
 		var half = Read(Run("stick 0 0", "wait 1", "stick -0.5 0", "wait 0.5"), "player");
-		Assert.Equal(full[0] / 2, half[1] + 0.01f, 1);
+		Assert.Equal(full[0] / 2, half[1], 1);
 		// Inside the 0.2 dead zone the keys drive again.
 		Assert.True(Read(Run("stick 0.1 0.15", "wait 0.5"), "player")[1] > half[1] + 5);
 	}
