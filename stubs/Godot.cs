@@ -216,8 +216,9 @@ public class Node : GodotObject
 	// Resolves a/b, ./x, ../x and /root/...; null where there is no such node.
 	public T GetNode<T>(string path) where T : class
 	{
-		var node = path.StartsWith("/root/") ? GetTree().Root : this;
-		foreach (var name in (path.StartsWith("/root/") ? path[6..] : path).Split('/'))
+		var absolute = path.StartsWith("/root/");
+		var node = absolute ? GetTree().Root : this;
+		foreach (var name in (absolute ? path[6..] : path).Split('/'))
 			node = name switch { "." => node, ".." => node?.Parent, _ => node?.Children.FirstOrDefault(child => child.Name == name) };
 		return (T)(object)node;
 	}
