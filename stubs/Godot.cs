@@ -163,6 +163,7 @@ public class SceneTree
 		Time.Clock = 0;
 		Input.Pressed.Clear();
 		Input.Axes.Clear();
+		Input.Mouse = default;
 	}
 
 	public Tween CreateTween()
