@@ -17,6 +17,6 @@ public partial class FollowCamera : Camera3D
   {
     base._PhysicsProcess(delta);
     // Weight is delta/damping capped at 1; 0.016/0.1 closes 16% per step.
-    Position = (Position - offset).Lerp(target.Position, (float)Math.Clamp((double)delta / damping, 0.0, 1.0)) + offset;
+    Position = (Position - offset).Lerp(target.Position, (float)Math.Clamp(delta / damping, 0.0, 1.0)) + offset;
   }
 }

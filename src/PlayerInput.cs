@@ -127,7 +127,7 @@ public partial class PlayerInput : CharacterBody3D
         }
         else if (Input.IsActionPressed("ui_down"))
         {
-            return Transform.Basis.Z * 1;
+            return Transform.Basis.Z;
         }
         else
         {
