@@ -19,8 +19,7 @@ public partial class Bubble : Node
 			// modify time element
 			player.timeAccumulated += 10f;
 			
-			var tree = GetTree();
-			var tween = tree.CreateTween();
+			var tween = GetTree().CreateTween();
 		
 			// scale down
 			tween.TweenProperty(this, "scale", Vector3.Zero, 1.0f)

@@ -33,8 +33,7 @@ public partial class Player : Node
 		var time = GetNode<RichTextLabel>("../../UiLayer/gamecontrols/timer");
 		
 		// flash the time!
-		var tree = GetTree();
-		var tween = tree.CreateTween();
+		var tween = GetTree().CreateTween();
 
 		var delay = 0.1f;
 
