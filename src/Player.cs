@@ -30,7 +30,7 @@ public partial class Player : Node
 		timeAccumulated -= 2;
 		
 		// flash the timer
-		var time = GetNode<RichTextLabel>("../../UiLayer/gamecontrols/timer");
+		var timerText = GetNode<RichTextLabel>("../../UiLayer/gamecontrols/timer");
 		
 		// flash the time!
 		var tween = GetTree().CreateTween();
@@ -39,18 +39,18 @@ public partial class Player : Node
 
 		// These steps run in sequence, 0.5 seconds in all: grow, turn red, shrink, then fade back
 		// to white.
-		tween.TweenProperty(time, "scale", new Vector2(1.2f, 1.2f), delay)
+		tween.TweenProperty(timerText, "scale", new Vector2(1.2f, 1.2f), delay)
 			.SetTrans(Tween.TransitionType.Back)
 			.SetEase(Tween.EaseType.Out);
 		
-		tween.TweenProperty(time, "modulate", Colors.Red, delay)
+		tween.TweenProperty(timerText, "modulate", Colors.Red, delay)
 			.SetTrans(Tween.TransitionType.Elastic);
 		
-		tween.TweenProperty(time, "scale", Vector2.One, delay)
+		tween.TweenProperty(timerText, "scale", Vector2.One, delay)
 			.SetTrans(Tween.TransitionType.Back)
 			.SetEase(Tween.EaseType.Out);
 		
-		tween.TweenProperty(time, "modulate", Colors.White, delay * 2)
+		tween.TweenProperty(timerText, "modulate", Colors.White, delay * 2)
 			.SetTrans(Tween.TransitionType.Elastic);
 	}
 }

@@ -93,8 +93,8 @@ public partial class PlayerInput : CharacterBody3D
         var joy_y = Input.GetJoyAxis(device, JoyAxis.LeftY);
 
         var joypad_vector = new Vector2(joy_x, joy_y);
-        var joypad_strenth = joypad_vector.Length();
-        if (joypad_strenth <= 0.2)
+        var joypad_strength = joypad_vector.Length();
+        if (joypad_strength <= 0.2)
         {
             return null;
         }
