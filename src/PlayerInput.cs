@@ -106,7 +106,7 @@ public partial class PlayerInput : CharacterBody3D
         lookTarget.X += joy_y;
         LookAt(lookTarget);
         // Tilt scales speed: half tilt gives half of Speed.
-        return new Vector2(joy_x, joy_y).Length() * -Transform.Basis.Z;
+        return joypad_strength * -Transform.Basis.Z;
     }
 
     private Vector3? HandleKeyboard(float delta)
@@ -146,7 +146,7 @@ public partial class PlayerInput : CharacterBody3D
         lookTarget.Z -= joy.X;
         lookTarget.X += joy.Y;
         LookAt(lookTarget);
-        return joy.Length() * -Transform.Basis.Z;
+        return joyStrength * -Transform.Basis.Z;
     }
 
     public override void _Process(double delta)
